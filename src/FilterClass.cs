@@ -219,8 +219,7 @@ namespace Picture_Improve_Filter_6
             contrast *= contrast;
 
 
-            // The last pixel is skipped because the loop stops numbytes short of the end.
-            for (int counter = 0; counter < rgbValues.Length - numbytes; counter += numbytes)
+            for (int counter = 0; counter <= rgbValues.Length - numbytes; counter += numbytes)
             {
                 tmp_R = rgbValues[counter];
                 tmp_R = tmp_R / 255.0;
@@ -287,7 +286,7 @@ namespace Picture_Improve_Filter_6
             // example 40 adds 51.
             bright = (this.bright / 200) * 255;
 
-            for (int counter = 0; counter < rgbValues.Length - numbytes; counter += numbytes)
+            for (int counter = 0; counter <= rgbValues.Length - numbytes; counter += numbytes)
             {
                 tmp_B = rgbValues[counter];
                 tmp_B += bright;
