@@ -393,7 +393,7 @@ namespace Picture_Improve_Filter_6
                     x = absPos % width;
                     y = absPos / width;
                     bpos = (int)(y * Wstride) + (x * ByteCount);
-                    if (bpos < pixellength)
+                    if (bpos <= pixellength)
                     {
                         int tmp1 = binary[val[absPos]];
                         int tmp2 = val[absPos];
@@ -432,7 +432,7 @@ namespace Picture_Improve_Filter_6
                     x = absPos % width;
                     y = absPos / width;
                     bpos = (int)(y * Wstride) + (x * ByteCount);
-                    if (bpos < pixellength)
+                    if (bpos <= pixellength)
                     {
                         int tmp1 = binary[val[absPos]];
                         int tmp2 = val[absPos];
