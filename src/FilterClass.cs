@@ -479,9 +479,7 @@ namespace Picture_Improve_Filter_6
 
             for (int i = 0; i < value.Length; ++i)
             {
-                // Each bin adds up the pixel values rather than counting them, so bin 0 always
-                // stays 0 and brighter bins are weighted up.
-                tmp[value[i]] += value[i];   //Histogram[Bildpixel]=Ergebnis aller Bildpixel
+                tmp[value[i]]++;   //Histogram[Bildpixel]=Anzahl der Bildpixel
             }
             return tmp;
         }
