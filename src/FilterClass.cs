@@ -393,13 +393,11 @@ namespace Picture_Improve_Filter_6
                     x = absPos % width;
                     y = absPos / width;
                     bpos = (int)(y * Wstride) + (x * ByteCount);
-                    if (bpos <= pixellength)
+                    if (bpos <= pixellength && val[absPos] > 0)
                     {
                         int tmp1 = binary[val[absPos]];
                         int tmp2 = val[absPos];
 
-                        // A pixel with luma 0 gives a zero divisor, which makes the ratio infinite
-                        // or NaN.
                         double v_ratio = (double)tmp1 / (double)tmp2;
 
                         int res = (int)(rgbValues[bpos] * v_ratio);
@@ -432,7 +430,7 @@ namespace Picture_Improve_Filter_6
                     x = absPos % width;
                     y = absPos / width;
                     bpos = (int)(y * Wstride) + (x * ByteCount);
-                    if (bpos <= pixellength)
+                    if (bpos <= pixellength && val[absPos] > 0)
                     {
                         int tmp1 = binary[val[absPos]];
                         int tmp2 = val[absPos];
