@@ -693,9 +693,9 @@ namespace Picture_Improve_Filter_6
                         position = (int)(tmp_y * stride) + (x_pos + j1) * ByteCount;
 
                         // The check position >= row start keeps columns left of x=0 from wrapping
-                        // into the previous row. Columns past the right edge are not rejected and
-                        // wrap into the next row.
-                        if (position >= 0 && position >= (y + y_pos) * stride && position <= bpm_length)
+                        // into the previous row, and x_pos + j1 < width those past the right edge
+                        // from wrapping into the next row.
+                        if (position >= 0 && position >= (y + y_pos) * stride && x_pos + j1 < width && position <= bpm_length)
                         {
 
                             greymid = (double)(0.299) * rgbValues[position + 2]
