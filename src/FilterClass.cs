@@ -725,7 +725,7 @@ namespace Picture_Improve_Filter_6
                     if (greyarray > 0)
                         ratio = greymid / greyarray;
 
-                    if (ratio > 0)
+                    if (greyarray > 0)
                     {
                         curbpos = (int)(G_Value * ratio);
                         R_Value = (int)(R_Value * ratio);
