@@ -1283,8 +1283,9 @@ namespace Picture_Improve_Filter_6
                     }
                 }
             }
-            // If no two colours are within maxDiff, Occar stays 0 and the indexing below fails on
-            // an empty array.
+            // If no two colours are within maxDiff, every colour stands alone and the first wins.
+            if (Occar == 0)
+                return ColorArray[0];
             int[] colorDif = new int[Occar];
             int arrpos = 0;
             for (int i = 0; i < ColorArray.Length; i++)
