@@ -38,14 +38,17 @@ namespace Picture_Improve_Filter_6.Tests
             return Enumerable.Range(0, bmp.Width).Select(x => (int)bmp.GetPixel(x, y).R).ToArray();
         }
 
+        static void AssertEveryPixel(Color expected, Bitmap bmp)
+        {
+            for (int y = 0; y < bmp.Height; y++)
+                for (int x = 0; x < bmp.Width; x++)
+                    Assert.Equal(expected.ToArgb(), bmp.GetPixel(x, y).ToArgb());
+        }
+
         [Fact]
         public void Brightness_AddsToEveryChannelOfEveryPixel()
         {
-            Bitmap bmp = Filter(MakeImage(6, 4, PixelFormat.Format32bppArgb, (x, y) => Color.FromArgb(200, 180, 100)), f => f.bright = 40);
-
-            for (int y = 0; y < 4; y++)
-                for (int x = 0; x < 6; x++)
-                    Assert.Equal(Color.FromArgb(251, 231, 151).ToArgb(), bmp.GetPixel(x, y).ToArgb());
+            AssertEveryPixel(Color.FromArgb(251, 231, 151), Filter(MakeImage(6, 4, PixelFormat.Format32bppArgb, (x, y) => Color.FromArgb(200, 180, 100)), f => f.bright = 40));
 
             Assert.Equal(255, Filter(MakeImage(1, 1, PixelFormat.Format32bppArgb, (x, y) => Color.FromArgb(230, 0, 0)), f => f.bright = 40).GetPixel(0, 0).R);
         }
@@ -53,11 +56,7 @@ namespace Picture_Improve_Filter_6.Tests
         [Fact]
         public void Contrast_StretchesAroundMidGrey()
         {
-            Bitmap bmp = Filter(MakeImage(5, 3, PixelFormat.Format24bppRgb, (x, y) => Color.FromArgb(200, 50, 128)), f => f.cont = 20);
-
-            for (int y = 0; y < 3; y++)
-                for (int x = 0; x < 5; x++)
-                    Assert.Equal(Color.FromArgb(215, 33, 128).ToArgb(), bmp.GetPixel(x, y).ToArgb());
+            AssertEveryPixel(Color.FromArgb(215, 33, 128), Filter(MakeImage(5, 3, PixelFormat.Format24bppRgb, (x, y) => Color.FromArgb(200, 50, 128)), f => f.cont = 20));
         }
 
         [Fact]
