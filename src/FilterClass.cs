@@ -720,13 +720,9 @@ namespace Picture_Improve_Filter_6
                     // keep their value.
                     greymid = (greyarray + (OldValue * faktor));
 
-                    double ratio = 0;
-
-                    if (greyarray > 0)
-                        ratio = greymid / greyarray;
-
                     if (greyarray > 0)
                     {
+                        double ratio = greymid / greyarray;
                         curbpos = (int)(G_Value * ratio);
                         R_Value = (int)(R_Value * ratio);
                         B_Value = (int)(B_Value * ratio);
