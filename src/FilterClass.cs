@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
-using Picture_Improve_Filter_6;
 
 namespace Picture_Improve_Filter_6
 {
@@ -152,7 +151,6 @@ namespace Picture_Improve_Filter_6
 
         public void setBitmapData(byte[] rgbArray)
         {
-            int numbytes = Depth / 8;       // number of bytes per pixel
             // rgbValues is a private working copy that the filters change, while origPixel keeps a
             // reference to the caller's array.
             rgbValues = new byte[rgbArray.Length];
@@ -175,7 +173,6 @@ namespace Picture_Improve_Filter_6
             int yLength = GreyArray.GetLength(1);
             double tmp;
             double contrast = 0;
-            int numbytes = Depth / 8;       // number of bytes per pixel
 
             // The contrast factor is squared: kont 20 gives 1.1^2 = 1.21. Each value is stretched
             // around mid-grey 0.5 and then clamped to 0-255.
@@ -330,8 +327,8 @@ namespace Picture_Improve_Filter_6
             // Each pixel's channels are scaled by newLuma/oldLuma, so hue is roughly kept.
             int height, width, bpos = 0, Wstride, pixellength, midpos = 0, absPos = 0;
             int[] val = null;
-            int[] tmp = new int[colorsCount];
-            int[] binary = new int[colorsCount];
+            int[] tmp;
+            int[] binary;
 
 
 
@@ -473,7 +470,6 @@ namespace Picture_Improve_Filter_6
         private int[] createHistogram(int[] value)
         {
             int[] tmp = new int[colorsCount];
-            int ByteCount = Depth / 8;       // number of bytes per pixel
 
             for (int i = 0; i < value.Length; ++i)
             {
@@ -1064,7 +1060,6 @@ namespace Picture_Improve_Filter_6
 
 
 
-            re = new int[width, height];
             re = ImageValueGrey(obj);
 
 
