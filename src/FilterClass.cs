@@ -347,15 +347,14 @@ namespace Picture_Improve_Filter_6
 
 
             int x, y;
-            double tmp_y;
 
             if (ByteCount > 1)      //rgb
             {
                 for (absPos = 0; absPos < midpos; absPos++)
                 {
                     x = absPos % width;
-                    tmp_y = absPos / width;
-                    bpos = (int)(tmp_y * Wstride) + (x * ByteCount);
+                    y = absPos / width;
+                    bpos = (y * Wstride) + (x * ByteCount);
                     if (bpos <= pixellength)
                     {
                         // Luma uses the Rec. 601 weights on a BGR byte order: byte 2 is red, byte
@@ -369,8 +368,8 @@ namespace Picture_Improve_Filter_6
                 for (absPos = 0; absPos < midpos; absPos++)
                 {
                     x = absPos % width;
-                    tmp_y = absPos / width;
-                    bpos = (int)(tmp_y * Wstride) + (x * ByteCount);
+                    y = absPos / width;
+                    bpos = (y * Wstride) + (x * ByteCount);
                     if (bpos <= pixellength)
                     {
                         val[absPos] = rgbValues[bpos];
@@ -389,13 +388,13 @@ namespace Picture_Improve_Filter_6
                 {
                     x = absPos % width;
                     y = absPos / width;
-                    bpos = (int)(y * Wstride) + (x * ByteCount);
+                    bpos = (y * Wstride) + (x * ByteCount);
                     if (bpos <= pixellength && val[absPos] > 0)
                     {
                         int tmp1 = binary[val[absPos]];
                         int tmp2 = val[absPos];
 
-                        double v_ratio = (double)tmp1 / (double)tmp2;
+                        double v_ratio = (double)tmp1 / tmp2;
 
                         int res = (int)(rgbValues[bpos] * v_ratio);
 
@@ -426,13 +425,13 @@ namespace Picture_Improve_Filter_6
                 {
                     x = absPos % width;
                     y = absPos / width;
-                    bpos = (int)(y * Wstride) + (x * ByteCount);
+                    bpos = (y * Wstride) + (x * ByteCount);
                     if (bpos <= pixellength && val[absPos] > 0)
                     {
                         int tmp1 = binary[val[absPos]];
                         int tmp2 = val[absPos];
 
-                        double v_ratio = (double)tmp1 / (double)tmp2;
+                        double v_ratio = (double)tmp1 / tmp2;
 
                         int res = (int)(rgbValues[bpos] * v_ratio);
 
@@ -499,12 +498,12 @@ namespace Picture_Improve_Filter_6
             tmp = aArray[0];
 
             if (sum != 0)
-                w_stat[0] = (double)tmp / (double)sum;
+                w_stat[0] = (double)tmp / sum;
 
             for (i = 1; i < l; i++)
             {
                 tmp += aArray[i];
-                w_stat[i] = (double)tmp / (double)sum;
+                w_stat[i] = (double)tmp / sum;
             }
             return w_stat;
         }
@@ -656,10 +655,10 @@ namespace Picture_Improve_Filter_6
             for (int absPos = 0; absPos <= imagesize; absPos++)
             {
                 int x_pos = absPos % width;
-                double y_pos = absPos / width;
+                int y_pos = absPos / width;
 
 
-                currentposition = (int)(y_pos * stride) + (x_pos * ByteCount);     //calculate position
+                currentposition = (y_pos * stride) + (x_pos * ByteCount);     //calculate position
 
                 if (currentposition <= bpm_length)     //make sure that we only use located array pos
                 {
@@ -670,7 +669,7 @@ namespace Picture_Improve_Filter_6
 
                     //calculate grey value 
 
-                    greyarray = (int)((double)(0.299) * rgbValues[currentposition + 2]
+                    greyarray = (int)(0.299 * rgbValues[currentposition + 2]
                         + 0.587 * rgbValues[currentposition + 1]
                         + 0.114 * rgbValues[currentposition]);
 
@@ -684,9 +683,8 @@ namespace Picture_Improve_Filter_6
                     for (int kernalpos = 0; kernalpos < sharp_quad; kernalpos++)
                     {
                         int j1 = ((kernalpos % sharp) - (sharp / 2));
-                        double y = kernalpos / sharp - sharp / 2;
-                        double tmp_y = y + y_pos;
-                        position = (int)(tmp_y * stride) + (x_pos + j1) * ByteCount;
+                        int y = kernalpos / sharp - sharp / 2;
+                        position = (y + y_pos) * stride + (x_pos + j1) * ByteCount;
 
                         // The check position >= row start keeps columns left of x=0 from wrapping
                         // into the previous row, and x_pos + j1 < width those past the right edge
@@ -694,13 +692,13 @@ namespace Picture_Improve_Filter_6
                         if (position >= 0 && position >= (y + y_pos) * stride && x_pos + j1 < width && position <= bpm_length)
                         {
 
-                            greymid = (double)(0.299) * rgbValues[position + 2]
-                            + (double)(0.587) * rgbValues[position + 1]
-                            + (double)(0.114) * rgbValues[position];
+                            greymid = 0.299 * rgbValues[position + 2]
+                            + 0.587 * rgbValues[position + 1]
+                            + 0.114 * rgbValues[position];
 
                             // Sharp sizes above 7 produce blurpos values outside the 49-entry
                             // table.
-                            blurpos = (int)(blurcenter + (y * 7) + j1);
+                            blurpos = blurcenter + (y * 7) + j1;
 
                             OldValue += ((greyarray - greymid) * blur[blurpos]);
 
@@ -709,7 +707,7 @@ namespace Picture_Improve_Filter_6
 
                     // Divides by sharp^2-1, the number of neighbours without the centre; sharp 1
                     // divides by zero.
-                    OldValue = (OldValue) / ((double)(sharp_quad) - 1);
+                    OldValue = OldValue / (sharp_quad - 1);
 
                     // This adds faktor times the average weighted difference from the neighbours
                     // to the luma, then rescales the channels by newLuma/oldLuma. Black pixels
@@ -1072,9 +1070,9 @@ namespace Picture_Improve_Filter_6
             {
 
                 int x_pos = t % width;
-                double y_pos = t / width;
+                int y_pos = t / width;
 
-                rel = (int)(y_pos * stride) + (x_pos * TotalBytes);
+                rel = (y_pos * stride) + (x_pos * TotalBytes);
 
 
 
@@ -1087,15 +1085,15 @@ namespace Picture_Improve_Filter_6
 
 
 
-                    rgb[0] = overlay(re[x_pos, (int)y_pos], G_Val);
-                    rgb[1] = overlay(re[x_pos, (int)y_pos], B_Val);
-                    rgb[2] = overlay(re[x_pos, (int)y_pos], R_Val);
+                    rgb[0] = overlay(re[x_pos, y_pos], G_Val);
+                    rgb[1] = overlay(re[x_pos, y_pos], B_Val);
+                    rgb[2] = overlay(re[x_pos, y_pos], R_Val);
 
                     // Overlay is applied twice, then mixed back toward the original by mixOverlay
                     // percent. A linear-light pass follows, mixed by mixLinear percent.
-                    rgb[0] = MixTwoColor(overlay(re[x_pos, (int)y_pos], rgb[0]), G_Val, mixOverlay);
-                    rgb[1] = MixTwoColor(overlay(re[x_pos, (int)y_pos], rgb[1]), B_Val, mixOverlay);
-                    rgb[2] = MixTwoColor(overlay(re[x_pos, (int)y_pos], rgb[2]), R_Val, mixOverlay);
+                    rgb[0] = MixTwoColor(overlay(re[x_pos, y_pos], rgb[0]), G_Val, mixOverlay);
+                    rgb[1] = MixTwoColor(overlay(re[x_pos, y_pos], rgb[1]), B_Val, mixOverlay);
+                    rgb[2] = MixTwoColor(overlay(re[x_pos, y_pos], rgb[2]), R_Val, mixOverlay);
 
                     rgb[0] = MixTwoColor(linearLight(G_Val, rgb[0]), G_Val, mixLinear);
                     rgb[1] = MixTwoColor(linearLight(B_Val, rgb[1]), B_Val, mixLinear);
