@@ -1079,29 +1079,27 @@ namespace Picture_Improve_Filter_6
                 if (rel <= bpm_length)
                 {
 
-                    R_Val = rgbValues[rel];
-                    B_Val = rgbValues[rel + 1];
-                    G_Val = rgbValues[rel + 2];
+                    B_Val = rgbValues[rel];
+                    G_Val = rgbValues[rel + 1];
+                    R_Val = rgbValues[rel + 2];
 
 
 
-                    rgb[0] = overlay(re[x_pos, y_pos], G_Val);
-                    rgb[1] = overlay(re[x_pos, y_pos], B_Val);
-                    rgb[2] = overlay(re[x_pos, y_pos], R_Val);
+                    rgb[0] = overlay(re[x_pos, y_pos], R_Val);
+                    rgb[1] = overlay(re[x_pos, y_pos], G_Val);
+                    rgb[2] = overlay(re[x_pos, y_pos], B_Val);
 
                     // Overlay is applied twice, then mixed back toward the original by mixOverlay
                     // percent. A linear-light pass follows, mixed by mixLinear percent.
-                    rgb[0] = MixTwoColor(overlay(re[x_pos, y_pos], rgb[0]), G_Val, mixOverlay);
-                    rgb[1] = MixTwoColor(overlay(re[x_pos, y_pos], rgb[1]), B_Val, mixOverlay);
-                    rgb[2] = MixTwoColor(overlay(re[x_pos, y_pos], rgb[2]), R_Val, mixOverlay);
+                    rgb[0] = MixTwoColor(overlay(re[x_pos, y_pos], rgb[0]), R_Val, mixOverlay);
+                    rgb[1] = MixTwoColor(overlay(re[x_pos, y_pos], rgb[1]), G_Val, mixOverlay);
+                    rgb[2] = MixTwoColor(overlay(re[x_pos, y_pos], rgb[2]), B_Val, mixOverlay);
 
-                    rgb[0] = MixTwoColor(linearLight(G_Val, rgb[0]), G_Val, mixLinear);
-                    rgb[1] = MixTwoColor(linearLight(B_Val, rgb[1]), B_Val, mixLinear);
-                    rgb[2] = MixTwoColor(linearLight(R_Val, rgb[2]), R_Val, mixLinear);
+                    rgb[0] = MixTwoColor(linearLight(R_Val, rgb[0]), R_Val, mixLinear);
+                    rgb[1] = MixTwoColor(linearLight(G_Val, rgb[1]), G_Val, mixLinear);
+                    rgb[2] = MixTwoColor(linearLight(B_Val, rgb[2]), B_Val, mixLinear);
 
-                    // The channel indices are reversed on write, so byte 0 ends up in byte 2 and
-                    // the other way round; the rgb slots and variable names do not match the byte
-                    // order.
+                    // rgb holds red, green and blue, and the bytes are in blue, green, red order.
                     result[rel + 2] = (byte)rgb[0];
                     result[rel + 1] = (byte)rgb[1];
                     result[rel ] = (byte)rgb[2];
