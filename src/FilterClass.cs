@@ -618,7 +618,7 @@ namespace Picture_Improve_Filter_6
         private void customSharpen(ImageClass1 obj)
         {
             int height, width, ByteCount, stride, position = 0, currentposition = 0, imagesize;
-            int G_Value = 0, B_Value = 0, R_Value = 0, greyarray = 0;
+            int G_Value = 0, B_Value = 0, R_Value = 0, greyValue = 0;
 
 
             double OldValue, greymid;
@@ -643,7 +643,6 @@ namespace Picture_Improve_Filter_6
             currentposition = 0;
             position = 0;
 
-            int curbpos;
             int blurpos = 0;
 
 
@@ -663,13 +662,13 @@ namespace Picture_Improve_Filter_6
                 if (currentposition <= bpm_length)     //make sure that we only use located array pos
                 {
 
-                    G_Value = rgbValues[currentposition];
-                    R_Value = rgbValues[currentposition + 1];
-                    B_Value = rgbValues[currentposition + 2];
+                    B_Value = rgbValues[currentposition];
+                    G_Value = rgbValues[currentposition + 1];
+                    R_Value = rgbValues[currentposition + 2];
 
                     //calculate grey value 
 
-                    greyarray = (int)(0.299 * rgbValues[currentposition + 2]
+                    greyValue = (int)(0.299 * rgbValues[currentposition + 2]
                         + 0.587 * rgbValues[currentposition + 1]
                         + 0.114 * rgbValues[currentposition]);
 
@@ -700,7 +699,7 @@ namespace Picture_Improve_Filter_6
                             // table.
                             blurpos = blurcenter + (y * 7) + j1;
 
-                            OldValue += ((greyarray - greymid) * blur[blurpos]);
+                            OldValue += ((greyValue - greymid) * blur[blurpos]);
 
                         }
                     }
@@ -712,27 +711,35 @@ namespace Picture_Improve_Filter_6
                     // This adds faktor times the average weighted difference from the neighbours
                     // to the luma, then rescales the channels by newLuma/oldLuma. Black pixels
                     // keep their value.
-                    greymid = (greyarray + (OldValue * faktor));
+                    greymid = (greyValue + (OldValue * faktor));
 
-                    if (greyarray > 0)
+                    if (greyValue > 0)
                     {
-                        double ratio = greymid / greyarray;
-                        curbpos = (int)(G_Value * ratio);
-                        R_Value = (int)(R_Value * ratio);
+                        double ratio = greymid / greyValue;
                         B_Value = (int)(B_Value * ratio);
+                        G_Value = (int)(G_Value * ratio);
+                        R_Value = (int)(R_Value * ratio);
                     }
-                    else
+                    if (B_Value > 255)
                     {
-                        curbpos = G_Value;
+                        B_Value = 255;
                     }
-                    if (curbpos > 255)
+                    else if (B_Value < 0)
                     {
-                        curbpos = 255;
+                        B_Value = 0;
                     }
-                    else if (curbpos < 0)
+                    if (G_Value > 255)
                     {
-                        curbpos = 0;
+                        G_Value = 255;
                     }
+
+
+                    else if (G_Value < 0)
+                    {
+                        G_Value = 0;
+                    }
+
+
                     if (R_Value > 255)
                     {
                         R_Value = 255;
@@ -745,24 +752,12 @@ namespace Picture_Improve_Filter_6
                     }
 
 
-                    if (B_Value > 255)
-                    {
-                        B_Value = 255;
-                    }
-
-
-                    else if (B_Value < 0)
-                    {
-                        B_Value = 0;
-                    }
-
-
-                    result[currentposition] = ((byte)curbpos);
-                    result[currentposition + 1] = ((byte)R_Value);
-                    result[currentposition + 2] = ((byte)B_Value);
+                    result[currentposition] = (byte)B_Value;
+                    result[currentposition + 1] = (byte)G_Value;
+                    result[currentposition + 2] = (byte)R_Value;
                     if (ByteCount == 4)
                         result[currentposition + 3] = (255);
-                    greyarray = 0;
+                    greyValue = 0;
                     OldValue = 0d;
 
 
