@@ -218,7 +218,7 @@ namespace Picture_Improve_Filter_6
 
             for (int counter = 0; counter <= rgbValues.Length - numbytes; counter += numbytes)
             {
-                tmp_R = rgbValues[counter];
+                tmp_R = rgbValues[counter + 2];
                 tmp_R = tmp_R / 255.0;
                 tmp_R = tmp_R - 0.5;
                 tmp_R = tmp_R * contrast;
@@ -245,7 +245,7 @@ namespace Picture_Improve_Filter_6
                     tmp_G = 0;
 
 
-                tmp_B = rgbValues[counter + 2];
+                tmp_B = rgbValues[counter];
                 tmp_B = tmp_B / 255.0;
                 tmp_B = tmp_B - 0.5;
                 tmp_B = tmp_B * contrast;
@@ -258,9 +258,9 @@ namespace Picture_Improve_Filter_6
                     tmp_B = 0;
 
 
-                rgbValues[counter] = (byte)tmp_R;
+                rgbValues[counter + 2] = (byte)tmp_R;
                 rgbValues[counter + 1] = (byte)tmp_G;
-                rgbValues[counter + 2] = (byte)tmp_B;
+                rgbValues[counter] = (byte)tmp_B;
 
                 // For 32-bit data the alpha byte is forced to opaque.
                 if (numbytes == 4)
@@ -1157,9 +1157,9 @@ namespace Picture_Improve_Filter_6
                     if (current_position <= bpm_length)
                     {
                         // Grab the center pixel color
-                        b_value = rgbValues[current_position + 2];
+                        b_value = rgbValues[current_position];
                         g_value = rgbValues[current_position + 1];
-                        r_value = rgbValues[current_position];
+                        r_value = rgbValues[current_position + 2];
                         int x1 = x - offset;
                         // Loop through values in the convolution mask
                         for (int i = kRect.Height; i != 0; )
@@ -1176,9 +1176,9 @@ namespace Picture_Improve_Filter_6
 
                                     if (other_position <= bpm_length)
                                     {
-                                        val_b = rgbValues[other_position + 2];
+                                        val_b = rgbValues[other_position];
                                         val_g = rgbValues[other_position + 1];
-                                        val_r = rgbValues[other_position];
+                                        val_r = rgbValues[other_position + 2];
                                         // Each channel gets its own weight: the spatial distance
                                         // term times the colour-difference term between neighbour
                                         // and centre, so a large jump in value contributes little
@@ -1200,9 +1200,9 @@ namespace Picture_Improve_Filter_6
                         }
 
                         // Finally calculate the new pixel color
-                        result[current_position + 2] = (byte)(fColorSumB / fGaussianSumB);
+                        result[current_position] = (byte)(fColorSumB / fGaussianSumB);
                         result[current_position + 1] = (byte)(fColorSumG / fGaussianSumG);
-                        result[current_position] = (byte)(fColorSumR / fGaussianSumR);
+                        result[current_position + 2] = (byte)(fColorSumR / fGaussianSumR);
 
                         if (ByteCount == 4)
                             result[current_position + 3] = 255;
