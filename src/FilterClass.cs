@@ -1032,7 +1032,7 @@ namespace Picture_Improve_Filter_6
         //hdrify
         private void HDRFake(ImageClass1 obj)
         {
-            int height, width, TotalBytes;
+            int height, width, ByteCount;
             int maximum, stride, rel = 0;
             int R_Val = 0, G_Val = 0, B_Val = 0;
             int[] rgb = new int[3];
@@ -1045,11 +1045,11 @@ namespace Picture_Improve_Filter_6
             height = obj.Height;
             width = obj.Width;
 
-            TotalBytes = Depth / 8;       // number of bytes per pixel
+            ByteCount = Depth / 8;       // number of bytes per pixel
             stride = FilterClass.stride;
             maximum = width * height;
 
-            int bpm_length = rgbValues.Length - TotalBytes;
+            int bpm_length = rgbValues.Length - ByteCount;
 
 
 
@@ -1067,7 +1067,7 @@ namespace Picture_Improve_Filter_6
                 int x_pos = t % width;
                 int y_pos = t / width;
 
-                rel = (y_pos * stride) + (x_pos * TotalBytes);
+                rel = (y_pos * stride) + (x_pos * ByteCount);
 
 
 
@@ -1098,7 +1098,7 @@ namespace Picture_Improve_Filter_6
                     result[rel + 2] = (byte)rgb[0];
                     result[rel + 1] = (byte)rgb[1];
                     result[rel ] = (byte)rgb[2];
-                    if (TotalBytes == 4)
+                    if (ByteCount == 4)
                         result[rel + 3] = 255;
 
 
