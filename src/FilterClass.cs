@@ -903,7 +903,7 @@ namespace Picture_Improve_Filter_6
             width = obj.Width;
 
 
-            int[,] imagesize = new int[width, height];
+            int[,] greyImage = new int[width, height];
 
             ByteCount = Depth / 8;       // number of bytes per pixel
             stride = FilterClass.stride;
@@ -919,12 +919,12 @@ namespace Picture_Improve_Filter_6
 
                         tmp = (int)(0.299 * rgbValues[currentposition + 2] + 0.587 * rgbValues[currentposition + 1] + 0.114 * rgbValues[currentposition]);
                         // The inverted luma becomes the overlay layer for HDRFake.
-                        imagesize[x, y] = invertCol(tmp);
+                        greyImage[x, y] = invertCol(tmp);
                     }
                 }
 
             }
-            return imagesize;
+            return greyImage;
 
         }
         //Unscharf maskieren
