@@ -328,7 +328,7 @@ namespace Picture_Improve_Filter_6
             int height, width, bpos = 0, Wstride, pixellength, midpos = 0, absPos = 0;
             int[] val = null;
             int[] tmp;
-            int[] binary;
+            int[] levelMap;
 
 
 
@@ -378,9 +378,9 @@ namespace Picture_Improve_Filter_6
             }
 
             tmp = createHistogram(val);
-            int[] testframe = createGaussHistogram(this.mean, this.sigma);
+            int[] gaussHistogram = createGaussHistogram(this.mean, this.sigma);
 
-            binary = matchHistogram(tmp, testframe);
+            levelMap = matchHistogram(tmp, gaussHistogram);
 
             if (ByteCount > 1)      //rgb
             {
@@ -391,7 +391,7 @@ namespace Picture_Improve_Filter_6
                     bpos = (y * Wstride) + (x * ByteCount);
                     if (bpos <= pixellength && val[absPos] > 0)
                     {
-                        int tmp1 = binary[val[absPos]];
+                        int tmp1 = levelMap[val[absPos]];
                         int tmp2 = val[absPos];
 
                         double v_ratio = (double)tmp1 / tmp2;
@@ -428,7 +428,7 @@ namespace Picture_Improve_Filter_6
                     bpos = (y * Wstride) + (x * ByteCount);
                     if (bpos <= pixellength && val[absPos] > 0)
                     {
-                        int tmp1 = binary[val[absPos]];
+                        int tmp1 = levelMap[val[absPos]];
                         int tmp2 = val[absPos];
 
                         double v_ratio = (double)tmp1 / tmp2;
